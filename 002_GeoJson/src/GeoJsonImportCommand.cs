@@ -11,6 +11,8 @@ namespace GeoJson
       Instance = this;
     }
 
+    public static GeoJsonImportCommand Instance { get; private set; }
+
     public override string EnglishName
     {
       get { return "GeoJsonImportCommand"; }

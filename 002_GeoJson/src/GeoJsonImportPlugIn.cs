@@ -20,6 +20,8 @@ namespace GeoJson
       Instance = this;
     }
 
+    public static GeoJsonImportPlugIn Instance { get; private set; }
+
     protected override FileTypeList AddFileTypes(FileReadOptions options)
     {
       FileTypeList list = new FileTypeList();
