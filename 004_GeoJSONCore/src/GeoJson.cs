@@ -259,10 +259,10 @@ namespace GeoJSONCore
                         geoJsonPart["geometry"]["type"] = "Point";
                         JArray cData = new JArray();
 
-                        // Point cloud coordinates are scaled but, unlike the other geometry,
-                        // translate is not added.
-                        cData.Add(ipoint.X * scale);
-                        cData.Add(ipoint.Y * scale);
+                        // Point cloud coordinates are scaled, then translated, as the other
+                        // geometry is.
+                        cData.Add((ipoint.X * scale) + translate.X);
+                        cData.Add((ipoint.Y * scale) + translate.Y);
                         if (_includeZ == true)
                         {
                             cData.Add(ipoint.Z * scale);
