@@ -1472,7 +1472,7 @@ namespace GeoJSONCore
         /// <summary>
         /// Splits the step from the last point to next into n equal parts, with n = floor(length /
         /// max_length) + 1. For example, length 25 and max 10 give n=3 and steps of about 8.33. A
-        /// step no longer than max_length appends nothing, so next is dropped.
+        /// step no longer than max_length appends next alone.
         /// </summary>
         public static void AddSteinerPoints(Point3d next, double max_length, ref List<Point3d> Points)
         {
@@ -1482,14 +1482,13 @@ namespace GeoJSONCore
             {
                 int n = (int)(curve_part_vector.Length / max_length) + 1;
                 curve_part_vector *= (1.0 / n);
-                // Every intermediate point is last + the same single step, so they all land on the
-                // same spot and no even spacing results.
+                // The n-1 intermediate points are last + i steps, evenly spaced.
                 for (int i = 1; i < n; i++)
                 {
-                    Points.Add(last + curve_part_vector);
+                    Points.Add(last + curve_part_vector * i);
                 }
-                Points.Add(next);
             }
+            Points.Add(next);
         }
 
 

@@ -63,7 +63,7 @@ namespace GeoJson
                 }
             }
 
-            Settings.SetBool("AttributeStoredAs", useUserString);
+            Settings.SetBool("DataSource", useUserString);
 
             // The whole file is read into memory before parsing.
             string json = File.ReadAllText(filename);
