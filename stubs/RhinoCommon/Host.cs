@@ -54,6 +54,8 @@ namespace Rhino.Runtime
             if (words.Length == 0) return;
             string rest = words.Length > 1 ? words[1].Trim() : "";
             string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // The rest of the line after its first count words, split as args are.
+            string TextAfter(int count) => rest.Split(' ', count + 1, StringSplitOptions.RemoveEmptyEntries)[count];
             if (commands.TryGetValue(words[0], out var command))
             {
                 Console.WriteLine($"{command.EnglishName}: {command.RunCommand(doc, RunMode.Interactive)}");
@@ -83,12 +85,12 @@ namespace Rhino.Runtime
                     Draw(new Hatch(loops[0], loops.Skip(1)));
                     break;
                 case "dot":
-                    Draw(new TextDot(rest.Split(' ', 2)[1], ParsePoint(args[0])));
+                    Draw(new TextDot(TextAfter(1), ParsePoint(args[0])));
                     break;
                 case "text":
                     double angle = ParseNumber(args[1]) * Math.PI / 180;
                     var plane = new Plane(ParsePoint(args[0]), new Vector3d(Math.Cos(angle), Math.Sin(angle), 0));
-                    Draw(new AnnotationBase(plane, rest.Split(' ', 3)[2]));
+                    Draw(new AnnotationBase(plane, TextAfter(2)));
                     break;
                 case "pointcloud":
                     Draw(new PointCloud(args.Select(ParsePoint)));
@@ -98,7 +100,7 @@ namespace Rhino.Runtime
                     break;
                 case "setusertext":
                     foreach (var rhinoObject in doc.Objects.GetSelectedObjects(false, false))
-                        rhinoObject.Attributes.SetUserString(args[0], rest.Split(' ', 2)[1]);
+                        rhinoObject.Attributes.SetUserString(args[0], TextAfter(1));
                     break;
                 case "selall":
                     foreach (var rhinoObject in doc.Objects) rhinoObject.IsSelected = true;
