@@ -73,7 +73,7 @@ namespace Tests
         {
             string file = Host.TempFile();
             Host.Run(ExportHost, "Point 0,0,0", "SetUserText a 3", "SetUserText b 3", "SetUserText c 3",
-                "Point 1,0,0", "SetUserText a 4.5", "SetUserText b 4.5", "SetUserText c 4", "Point 2,0,0", "SetUserText a abc",
+                "SetUserText d 3.0", "Point 1,0,0", "SetUserText a 4.5", "SetUserText b 4.5", "SetUserText c 4", "Point 2,0,0", "SetUserText a abc",
                 "SelAll", "Export " + file, "DataSource=UserString", "typeEvaluation=Global", "");
 
             var properties = Host.Features(file).Select(f => f["properties"]).ToList();
@@ -82,6 +82,7 @@ namespace Tests
             Assert.Equal(new[] { JTokenType.Float, JTokenType.Float }, properties.Take(2).Select(p => p["b"].Type));
             Assert.Equal(new[] { 3, 4, 0 }, properties.Select(p => (int)p["c"]));
             Assert.All(properties, p => Assert.Equal(JTokenType.Integer, p["c"].Type));
+            Assert.Equal("3.0", properties[0]["d"].ToString(Formatting.None));
         }
 
         [Fact]
@@ -118,12 +119,32 @@ namespace Tests
         }
 
         [Fact]
-        public void PointCloudIsOffsetLikeTheOtherGeometry()
+        public void PointCloudIsOffsetLikeTheOtherGeometryWithItsUserStrings()
         {
             string file = Host.TempFile();
-            Host.Run(ExportHost, "PointCloud 1,2,0 3,4,0", "SelAll", "Export " + file, "X=100", "Y=200", "");
+            Host.Run(ExportHost, "PointCloud 1,2,0 3,4,0", "SetUserText h 5", "SelAll", "Export " + file, "X=100", "Y=200", "DataSource=UserString", "");
 
             Assert.Equal(new[] { "[101.0,202.0]", "[103.0,204.0]" }, Host.Features(file).Select(Coordinates));
+            Assert.All(Host.Features(file), f => Assert.Equal(5, (double)f["properties"]["h"]));
+        }
+
+        [Fact]
+        public void TextAngleIsTheClockwiseTurn()
+        {
+            string file = Host.TempFile();
+            Host.Run(ExportHost, "Text 0,0,0 180 half", "Text 0,0,0 -30 right", "SelAll", "Export " + file, "");
+
+            Assert.Equal(new[] { 180, 30.0 }, Host.Features(file).Select(f => Math.Round((double)f["properties"]["__angle"], 6)));
+        }
+
+        [Fact]
+        public void EscapeCancelsTheExport()
+        {
+            string file = Host.TempFile();
+            string output = Host.Run(ExportHost, "Point 0,0,0", "Export " + file, "Escape", "");
+
+            Assert.Contains("Export: Cancel", output);
+            Assert.False(File.Exists(file));
         }
     }
 }

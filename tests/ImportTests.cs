@@ -110,6 +110,38 @@ namespace Tests
         }
 
         [Fact]
+        public void PointsWhoseCoordinatesFailAreSkipped()
+        {
+            const string content = @"{""features"":[
+                {""type"":""Feature"",""properties"":{""a"":""1""},""geometry"":{""type"":""Point"",""coordinates"":[""x"",2]}},
+                {""type"":""Feature"",""properties"":{""b"":""2""},""geometry"":{""type"":""Point"",""coordinates"":[3]}},
+                {""type"":""Feature"",""properties"":{""c"":""3""},""geometry"":{""type"":""Point"",""coordinates"":[4,5]}}]}";
+            var doc = new RhinoDoc();
+            GeoJson.Parse(content, doc, 0);
+            var points = new List<Point3d>();
+            var data = new List<Dictionary<string, string>>();
+            GeoJson.ParsePoints(content, ref points, ref data);
+
+            Assert.Equal("3", Assert.Single(doc.Objects).Attributes.GetUserString("c"));
+            Assert.Equal(4, Assert.Single(points).X);
+            Assert.Equal("3", Assert.Single(data)["c"]);
+        }
+
+        [Fact]
+        public void EachPolygonOfAMultiPolygonHasItsOwnGroupAndNames()
+        {
+            string file = Host.TempFile(@"{""features"":[{""type"":""Feature"",""properties"":{},""geometry"":{""type"":""MultiPolygon"",""coordinates"":[
+                [[[0,0],[9,0],[9,9],[0,0]],[[2,1],[3,1],[3,2],[2,1]]],
+                [[[20,0],[29,0],[29,9],[20,0]],[[22,1],[23,1],[23,2],[22,1]]],
+                [[[40,0],[41,0],[41,1],[40,0]]]]}}]}");
+            string output = Host.Run(new[] { Host.Core, Host.Import002 }, "Import " + file, "List");
+
+            Assert.Equal(2, Count(output, "name=Exterior groups=polygon-[^,]+$"));
+            Assert.Equal(2, Count(output, "name=Hole groups=polygon-[^,]+$"));
+            Assert.Equal(1, Count(output, "name= groups=$"));
+        }
+
+        [Fact]
         public void CurveToCoordinateListTakesPolylinesOnly()
         {
             Assert.False(GeoJson.CurveToCoordinateList(new CircleCurve(new Point3d(0, 0, 0), 1), out JArray none));

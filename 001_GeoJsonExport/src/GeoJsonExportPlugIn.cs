@@ -107,13 +107,17 @@ namespace GeoJsonExport
             int geoType_index = geoFilterStrings.IndexOf(geoType);
             int geoFilterTypeId = getOptions.AddOptionList("geoFilter", geoFilterStrings.ToArray(), geoType_index);
             // Loops until the user presses Enter; each option click updates the local value and
-            // prompts again.
+            // prompts again. Escape cancels the export before anything is stored or written.
             while (true)
             {
                 GetResult res = getOptions.Get();
                 if (res == GetResult.Nothing)
                 {
                     break;
+                }
+                else if (res == GetResult.Cancel)
+                {
+                    return Rhino.PlugIns.WriteFileResult.Cancel;
                 }
                 else if (res == GetResult.Option)
                 {                    

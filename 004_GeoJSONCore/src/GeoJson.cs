@@ -87,8 +87,7 @@ namespace GeoJSONCore
 
 
                     // _includeUserString picks the source of attributes: user strings when true,
-                    // the user dictionary when false. The second pass reads the same source for
-                    // most features.
+                    // the user dictionary when false. The second pass reads the same source.
                     if (_includeUserString == true)
                     {
                         foreach (var keyy in rh_obj.Attributes.GetUserStrings().AllKeys)
@@ -121,10 +120,11 @@ namespace GeoJSONCore
                                         if (Double.TryParse(rh_obj.Attributes.GetUserString(keyy), out result))
                                         {
 
-                                            // A whole number keeps "int" only while the key is
-                                            // still int; after a non-integer has made it "double",
-                                            // it stays "double".
-                                            if (vartype == "int" && result % 1 == 0)
+                                            // A number written as an integer keeps "int" only
+                                            // while the key is still int; after any other number
+                                            // (such as "4.5" or "3.0") has made it "double", it
+                                            // stays "double".
+                                            if (vartype == "int" && Int32.TryParse(rh_obj.Attributes.GetUserString(keyy), out _))
                                             {
                                                 globalUserStrings_Types[keyy] = "int";
                                             }
@@ -172,7 +172,7 @@ namespace GeoJSONCore
                                         if (Double.TryParse(rh_obj.Attributes.UserDictionary[keyy].ToString(), out result))
                                         {
 
-                                            if (vartype == "int" && result % 1 == 0)
+                                            if (vartype == "int" && Int32.TryParse(rh_obj.Attributes.UserDictionary[keyy].ToString(), out _))
                                             {
                                                 globalUserStrings_Types[keyy] = "int";
                                             }
@@ -280,22 +280,23 @@ namespace GeoJSONCore
 
                         if (includeRhinoAttributes)
                         {
-                            // Point cloud properties always come from the user dictionary,
-                            // whatever _includeUserString says. Numeric text is written as a
-                            // number, and a missing key gets 0.
+                            // Point cloud properties come from the source _includeUserString
+                            // picks, the one the first pass took the keys from. Numeric text is
+                            // written as a number, and a missing key gets 0.
                             foreach (var key in all_userString_sortedKeys)
                             {
 
-                                if (rh_obj.Attributes.UserDictionary.ContainsKey(key))
+                                if (_includeUserString ? rh_obj.Attributes.GetUserStrings().AllKeys.Contains(key) : rh_obj.Attributes.UserDictionary.ContainsKey(key))
                                 {
+                                    string value = _includeUserString ? rh_obj.Attributes.GetUserString(key) : rh_obj.Attributes.UserDictionary[key].ToString();
                                     double result;
-                                    if (Double.TryParse(rh_obj.Attributes.UserDictionary[key].ToString(), out result))
+                                    if (Double.TryParse(value, out result))
                                     {
                                         geoJsonPart["properties"][key] = result;
                                     }
                                     else
                                     {
-                                        geoJsonPart["properties"][key] = rh_obj.Attributes.UserDictionary[key].ToString();
+                                        geoJsonPart["properties"][key] = value;
                                     }
 
                                 }
@@ -449,17 +450,19 @@ namespace GeoJSONCore
                         }
                         geoJsonPart["geometry"]["coordinates"] = cData;
 
-                        // The angle stays 0 unless the text plane's X axis is not parallel to
-                        // world X. Anti-parallel axes also count as parallel here, so text turned
-                        // 180 degrees gives 0 as well.
+                        // The angle stays 0 while the text plane's X axis is parallel to world
+                        // X; else it is the counter-clockwise angle from world X, from 0 to 360
+                        // degrees, so text turned clockwise counts on past 180.
                         double rotation_angle = 0;
-                        if (tDot.Plane.XAxis.IsParallelTo(Vector3d.XAxis) == 0)
+                        if (tDot.Plane.XAxis.IsParallelTo(Vector3d.XAxis) != 1)
                         {
                             rotation_angle = Vector3d.VectorAngle(tDot.Plane.XAxis, Vector3d.XAxis);
+                            if (tDot.Plane.XAxis.Y < 0) { rotation_angle = 2 * Math.PI - rotation_angle; }
                         }
 
-                        // Writes 360 minus the unsigned angle between the axes. For example, 30
-                        // degrees gives 330, and unrotated text gives 360, not 0.
+                        // Writes 360 minus that angle, the clockwise angle. For example, 30
+                        // degrees counter-clockwise gives 330, 30 degrees clockwise gives 30, and
+                        // unrotated text gives 360, not 0.
                         geoJsonPart["properties"]["__angle"] = 360 - Rhino.RhinoMath.ToDegrees(rotation_angle);
 
 
@@ -671,9 +674,6 @@ namespace GeoJSONCore
                                         {
 
                                             int result;
-                                            // A value that passed the first pass as a whole double
-                                            // but does not fit Int32, or is written like "3.0",
-                                            // fails this parse and is left out.
                                             if (Int32.TryParse(rh_obj.Attributes.GetUserString(key), out result))
                                             {
                                                 geoJsonPart["properties"][key] = result;
@@ -899,8 +899,8 @@ namespace GeoJSONCore
                     try
                     {
                         double x = 0, y = 0, z = 0;
-                        // A Point whose coordinates fail to parse leaves geom_parts empty, so
-                        // indexing [0] below throws.
+                        // A Point whose coordinates fail to parse leaves geom_parts empty, and
+                        // the feature is skipped below.
                         if (ParsePoint(TypeRelatedData["coordinates"], out x, out y, out z))
                         {
                             geom_parts.Add(new Point3d(x, y, z));
@@ -922,6 +922,7 @@ namespace GeoJSONCore
 
                 }
 
+                if (geom_parts.Count == 0) continue;
                 Points.Add(geom_parts[0]);
 
                 Dictionary<string, string> data1 = new Dictionary<string, string>();
@@ -1261,8 +1262,9 @@ namespace GeoJSONCore
                 }
                 if (geomType == "Point")
                 {
-                    // A Point whose coordinates failed to parse leaves this list empty, so
-                    // indexing [0] throws.
+                    // A Point whose coordinates failed to parse leaves this list empty, and
+                    // nothing is added.
+                    if (geom_parts.Count == 0) continue;
                     Point3d pt_add = geom_parts[0];
                     doc.Objects.AddPoint(pt_add, o1);
                 }
@@ -1337,20 +1339,21 @@ namespace GeoJSONCore
                         else
                         {
                             int polyline_group_id = doc.Groups.Add("polygon-" + Guid.NewGuid().ToString());
-                            // The same attributes are reused across polygons, so each later
-                            // polygon adds one more group. Objects then belong to every group
-                            // created so far in this feature.
-                            o1.AddToGroup(polyline_group_id);
-                            o1.Name = "Exterior";
+                            // Each polygon with holes gets its own copy of the feature's
+                            // attributes, so its group and names do not carry over to the next
+                            // polygon.
+                            ObjectAttributes polygon_attributes = o1.Duplicate();
+                            polygon_attributes.AddToGroup(polyline_group_id);
+                            polygon_attributes.Name = "Exterior";
                             Polyline polygon = new Polyline(polygon_with_holes_loop.exterior);
-                            doc.Objects.AddPolyline(polygon, o1);
-                            o1.Name = "Hole";
+                            doc.Objects.AddPolyline(polygon, polygon_attributes);
+                            polygon_attributes.Name = "Hole";
                             foreach (List<Point3d> holes in polygon_with_holes_loop.holes)
                             {
                                 try
                                 {
                                     polygon = new Polyline(holes);
-                                    doc.Objects.AddPolyline(polygon, o1);
+                                    doc.Objects.AddPolyline(polygon, polygon_attributes);
 
                                 }
                                 catch

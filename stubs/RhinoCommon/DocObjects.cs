@@ -73,7 +73,7 @@ namespace Rhino.DocObjects
             return true;
         }
 
-        internal ObjectAttributes Duplicate() => new ObjectAttributes
+        public ObjectAttributes Duplicate() => new ObjectAttributes
         {
             LayerIndex = LayerIndex,
             Name = Name,

@@ -36,7 +36,7 @@ namespace Rhino.PlugIns
         protected internal abstract WriteFileResult WriteFile(string filename, int index, RhinoDoc doc, FileWriteOptions options);
     }
 
-    public enum WriteFileResult { Failure, Success }
+    public enum WriteFileResult { Failure, Success, Cancel }
 
     public class FileTypeList
     {
