@@ -43,8 +43,8 @@ namespace GeoJsonExport
 
 		protected override Rhino.PlugIns.WriteFileResult WriteFile(string filename, int index, RhinoDoc doc, FileWriteOptions options)
 		{
-            // Default EPSG used when no setting is stored yet, despite the variable name.
-            int epsg3857 = 4326;            
+            // Default EPSG used when no setting is stored yet.
+            int defaultEpsg = 4326;            
             // Only selected objects are exported; with nothing selected an empty list is passed to
             // the exporter.
             var objs = doc.Objects.GetSelectedObjects(false, false).ToList();
@@ -57,9 +57,9 @@ namespace GeoJsonExport
             // A fixed culture keeps the drawing strings readable regardless of the user's locale,
             // e.g. "0.5" is not parsed as 5 under a comma-decimal culture.
             CultureInfo Ci = new System.Globalization.CultureInfo("en");
-            int epsg = base.Settings.GetInteger("EPSG", epsg3857);
+            int epsg = base.Settings.GetInteger("EPSG", defaultEpsg);
             bool includeLayer = base.Settings.GetBool("IncludeLayer", false);
-            bool UserString = base.Settings.GetBool("DataSource", false);
+            bool useUserString = base.Settings.GetBool("DataSource", false);
             bool includeZ = base.Settings.GetBool("IncludeZ", false);
             string geoType = base.Settings.GetString("geoType", "Best");
             string propEval = base.Settings.GetString("propertyEvaluationRange", "Object");
@@ -96,7 +96,7 @@ namespace GeoJsonExport
             int layerOptID = getOptions.AddOptionToggle("IncludeLayerName", ref layerOpt);
             OptionToggle includeZOpt = new OptionToggle(includeZ, "Off", "On");
             int includeZOptId = getOptions.AddOptionToggle("IncludeZ", ref includeZOpt);
-            OptionToggle dataSourceOpt = new OptionToggle(UserString, "Internal", "UserString");            
+            OptionToggle dataSourceOpt = new OptionToggle(useUserString, "Internal", "UserString");            
             int includeSrcId = getOptions.AddOptionToggle("DataSource", ref dataSourceOpt);
             var typeEvaluationString = new List<string>() { "Object", "Global" };
             // If the stored value is not in the list, IndexOf gives -1, and the lookup after the
@@ -127,7 +127,7 @@ namespace GeoJsonExport
                     if (SelOptionIndex == sOptID) { Scale = SOpt.CurrentValue; }
                     if (SelOptionIndex == eOptID) { epsg = eOpt.CurrentValue; }
                     if (SelOptionIndex == layerOptID) { includeLayer = layerOpt.CurrentValue; }
-                    if (SelOptionIndex == includeSrcId) { UserString = dataSourceOpt.CurrentValue; }
+                    if (SelOptionIndex == includeSrcId) { useUserString = dataSourceOpt.CurrentValue; }
                     // List options carry no reference object, so the chosen index is read from the
                     // option just clicked.
                     if (SelOptionIndex == geoFilterTypeId) { geoType_index = getOptions.Option().CurrentListOptionIndex; }
@@ -147,11 +147,11 @@ namespace GeoJsonExport
             base.Settings.SetString("propertyEvaluationRange", propEval);
             base.Settings.SetInteger("EPSG", epsg);
             base.Settings.SetBool("IncludeLayer", includeLayer);
-            base.Settings.SetBool("DataSource", UserString);
+            base.Settings.SetBool("DataSource", useUserString);
             base.Settings.SetBool("IncludeZ", includeZ);
             // The offset is applied in the XY plane only, with no Z component.
             if (GeoJSONCore.GeoJson.Export(doc, objList, out dump, new Vector3d(offX, offY, 0), epsg.ToString(), false, Scale, includeLayer, 
-                geoType,propEval, UserString, includeZ))
+                geoType,propEval, useUserString, includeZ))
             {
                 RhinoApp.WriteLine(GeoJSONCore.GeoJson.Version());
                 // An existing file is truncated in place, not replaced, with write access opened
@@ -185,10 +185,10 @@ namespace GeoJsonExport
         public static string GetDocumentString(RhinoDoc doc, string key, string defaultval="")
         {
             var retval = defaultval;
-            string inpgeojSource = doc.Strings.GetValue(key);
-            if (inpgeojSource != null)
+            string storedValue = doc.Strings.GetValue(key);
+            if (storedValue != null)
             {
-                retval = inpgeojSource;
+                retval = storedValue;
             }
             return retval;
         }
