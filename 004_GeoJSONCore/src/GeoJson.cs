@@ -90,18 +90,18 @@ namespace GeoJSONCore
                     // the user dictionary when false. The second pass reads the same source.
                     if (_includeUserString == true)
                     {
-                        foreach (var keyy in rh_obj.Attributes.GetUserStrings().AllKeys)
+                        foreach (var key in rh_obj.Attributes.GetUserStrings().AllKeys)
                         {
-                            all_userStringKeys.Add(keyy);
+                            all_userStringKeys.Add(key);
                             // Global evaluation gives a key one type across all objects, widening
                             // int to double to string. For example, values "3", "4.5" and "abc"
                             // for one key end as "string"; "3" and "4.5" end as "double".
                             if (propertyTypeEvaluation == "Global")
                             {
                                 string vartype = "int";
-                                if (globalUserStrings_Types.ContainsKey(keyy))
+                                if (globalUserStrings_Types.ContainsKey(key))
                                 {
-                                    vartype = globalUserStrings_Types[keyy];
+                                    vartype = globalUserStrings_Types[key];
                                 }
 
                                 // Once a key is a string it cannot widen further, so no later
@@ -112,30 +112,30 @@ namespace GeoJSONCore
                                 }
                                 else
                                 {
-                                    //check if value exists in this specific keyy
+                                    //check if value exists in this specific key
                                     
-                                    if ( rh_obj.Attributes.GetUserStrings().AllKeys.Contains(keyy))
+                                    if ( rh_obj.Attributes.GetUserStrings().AllKeys.Contains(key))
                                     {
                                         double result;
-                                        if (Double.TryParse(rh_obj.Attributes.GetUserString(keyy), out result))
+                                        if (Double.TryParse(rh_obj.Attributes.GetUserString(key), out result))
                                         {
 
                                             // A number written as an integer keeps "int" only
                                             // while the key is still int; after any other number
                                             // (such as "4.5" or "3.0") has made it "double", it
                                             // stays "double".
-                                            if (vartype == "int" && Int32.TryParse(rh_obj.Attributes.GetUserString(keyy), out _))
+                                            if (vartype == "int" && Int32.TryParse(rh_obj.Attributes.GetUserString(key), out _))
                                             {
-                                                globalUserStrings_Types[keyy] = "int";
+                                                globalUserStrings_Types[key] = "int";
                                             }
                                             else
                                             {
-                                                globalUserStrings_Types[keyy] = "double";
+                                                globalUserStrings_Types[key] = "double";
                                             }
                                         }
                                         else
                                         {
-                                            globalUserStrings_Types[keyy] = "string";
+                                            globalUserStrings_Types[key] = "string";
 
                                         }
 
@@ -147,15 +147,15 @@ namespace GeoJSONCore
                     }
                     else
                     {
-                        foreach (var keyy in rh_obj.Attributes.UserDictionary.Keys)
+                        foreach (var key in rh_obj.Attributes.UserDictionary.Keys)
                         {
-                            all_userStringKeys.Add(keyy);
+                            all_userStringKeys.Add(key);
                             if (propertyTypeEvaluation == "Global")
                             {
                                 string vartype = "int";
-                                if (globalUserStrings_Types.ContainsKey(keyy))
+                                if (globalUserStrings_Types.ContainsKey(key))
                                 {
-                                    vartype = globalUserStrings_Types[keyy];
+                                    vartype = globalUserStrings_Types[key];
                                 }
 
                                 if (vartype == "string")
@@ -164,26 +164,26 @@ namespace GeoJSONCore
                                 }
                                 else
                                 {
-                                    //check if value exists in this specific keyy
+                                    //check if value exists in this specific key
 
-                                    if (rh_obj.Attributes.UserDictionary.ContainsKey(keyy))
+                                    if (rh_obj.Attributes.UserDictionary.ContainsKey(key))
                                     {
                                         double result;
-                                        if (Double.TryParse(rh_obj.Attributes.UserDictionary[keyy].ToString(), out result))
+                                        if (Double.TryParse(rh_obj.Attributes.UserDictionary[key].ToString(), out result))
                                         {
 
-                                            if (vartype == "int" && Int32.TryParse(rh_obj.Attributes.UserDictionary[keyy].ToString(), out _))
+                                            if (vartype == "int" && Int32.TryParse(rh_obj.Attributes.UserDictionary[key].ToString(), out _))
                                             {
-                                                globalUserStrings_Types[keyy] = "int";
+                                                globalUserStrings_Types[key] = "int";
                                             }
                                             else
                                             {
-                                                globalUserStrings_Types[keyy] = "double";
+                                                globalUserStrings_Types[key] = "double";
                                             }
                                         }
                                         else
                                         {
-                                            globalUserStrings_Types[keyy] = "string";
+                                            globalUserStrings_Types[key] = "string";
 
                                         }
 
@@ -222,22 +222,16 @@ namespace GeoJSONCore
             RhinoFeatCollection["crs"]["properties"]["name"] = "EPSG:" + epsg;
             JArray features = new JArray();
 
-            int ticker = 0;
             JObject geoJsonPart = new JObject();
 
             var plineSingle = new Polyline();
             
-            if ( includeRhinoAttributes && propertyTypeEvaluation == "Global")
-            {
-               
-            }
 
             
             // Second pass. Every feature that is written gets all keys from the first pass, so
             // absent values are filled with defaults and the property sets line up.
             foreach (var rh_obj in all_rhino_objects)
             {
-                ticker += 1;
 
 
                 // Point Cloud
@@ -404,7 +398,6 @@ namespace GeoJSONCore
                     if (rh_obj.ObjectType == ObjectType.Point)
                     {
                         point = (Point)rh_obj.Geometry;
-                        JArray unitTextCoordinates = new JArray();
 
                         // Coordinates are scaled first and translated after, so translate is in
                         // output units. For example, X=2, scale=1000 and translate.X=500 give
@@ -423,7 +416,6 @@ namespace GeoJSONCore
                     {
                         var tDot = (TextDot)rh_obj.Geometry;
                         Point3d pt = tDot.Point;
-                        JArray unitTextCoordinates = new JArray();
 
                         cData.Add((pt.X * scale) + translate.X);
                         cData.Add((pt.Y * scale) + translate.Y);
@@ -439,9 +431,8 @@ namespace GeoJSONCore
 
                     if (rh_obj.ObjectType == ObjectType.Annotation)
                     {
-                        var tDot = (AnnotationBase)rh_obj.Geometry;
-                        Point3d pt = tDot.Plane.Origin;
-                        JArray unitTextCoordinates = new JArray();
+                        var annotation = (AnnotationBase)rh_obj.Geometry;
+                        Point3d pt = annotation.Plane.Origin;
                         cData.Add((pt.X * scale) + translate.X);
                         cData.Add((pt.Y * scale) + translate.Y);
                         if (_includeZ == true)
@@ -454,10 +445,10 @@ namespace GeoJSONCore
                         // X; else it is the counter-clockwise angle from world X, from 0 to 360
                         // degrees, so text turned clockwise counts on past 180.
                         double rotation_angle = 0;
-                        if (tDot.Plane.XAxis.IsParallelTo(Vector3d.XAxis) != 1)
+                        if (annotation.Plane.XAxis.IsParallelTo(Vector3d.XAxis) != 1)
                         {
-                            rotation_angle = Vector3d.VectorAngle(tDot.Plane.XAxis, Vector3d.XAxis);
-                            if (tDot.Plane.XAxis.Y < 0) { rotation_angle = 2 * Math.PI - rotation_angle; }
+                            rotation_angle = Vector3d.VectorAngle(annotation.Plane.XAxis, Vector3d.XAxis);
+                            if (annotation.Plane.XAxis.Y < 0) { rotation_angle = 2 * Math.PI - rotation_angle; }
                         }
 
                         // Writes 360 minus that angle, the clockwise angle. For example, 30
@@ -466,7 +457,7 @@ namespace GeoJSONCore
                         geoJsonPart["properties"]["__angle"] = 360 - Rhino.RhinoMath.ToDegrees(rotation_angle);
 
 
-                        geoJsonPart["properties"]["__text"] = tDot.PlainText;
+                        geoJsonPart["properties"]["__text"] = annotation.PlainText;
                     }
 
 
@@ -543,15 +534,15 @@ namespace GeoJSONCore
                             var c1 = h.Get3dCurves(true);
                             curve = c1[0];
                             var holes = h.Get3dCurves(false);
-                            var candidatePolygon = new JArray();
-                            var multiPolygonWithHoles = new JArray();
+                            var multiPolygon = new JArray();
+                            var polygonWithHoles = new JArray();
 
                             if (!Coordinates_fromCurves(curve, out cData, translate, scale, _includeZ == true) )
                             {
                                 RhinoApp.WriteLine("Geojson.Export (Hatch exterior): Only polyline export is supported.");
                                 continue;
                             }
-                            multiPolygonWithHoles.Add(cData);
+                            polygonWithHoles.Add(cData);
 
                             foreach (var hole in holes)
                             {
@@ -561,14 +552,14 @@ namespace GeoJSONCore
                                     continue;
                                 }
                                 else
-                                    multiPolygonWithHoles.Add(cData);
+                                    polygonWithHoles.Add(cData);
                             }
 
                             // The exterior and hole rings become the single polygon inside the
                             // MultiPolygon.
-                            candidatePolygon.Add(multiPolygonWithHoles);
+                            multiPolygon.Add(polygonWithHoles);
 
-                            geoJsonPart["geometry"]["coordinates"] = candidatePolygon;
+                            geoJsonPart["geometry"]["coordinates"] = multiPolygon;
                         }
                         else
                         {
@@ -704,7 +695,7 @@ namespace GeoJSONCore
                                         }
                                         else
                                         {
-                                            geoJsonPart["properties"][key] = rh_obj.Attributes.GetUserString(key).ToString();
+                                            geoJsonPart["properties"][key] = rh_obj.Attributes.GetUserString(key);
                                         }
 
                                     }
