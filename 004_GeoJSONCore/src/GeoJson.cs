@@ -830,20 +830,20 @@ namespace GeoJSONCore
 
             int skipped = 0;
             // Malformed JSON or a root that is not an object throws, and nothing catches it.
-            JObject rhinoGeoJsonFeature = (JObject)JObject.Parse(FileContent);
+            JObject featureCollection = JObject.Parse(FileContent);
             try
             {
                 // This only checks that a CRS name is present; the name is not applied to the
                 // coordinates.
-                string version = (string)rhinoGeoJsonFeature["crs"]["properties"]["name"];
+                string crsName = (string)featureCollection["crs"]["properties"]["name"];
             }
             catch
             {
                 Console.WriteLine("There are no coordinate system specification");
             }
-            JArray rhinoGeoJsonPart = (JArray)rhinoGeoJsonFeature["features"];
+            JArray features = (JArray)featureCollection["features"];
 
-            foreach (var geoJsonFeat in rhinoGeoJsonPart)
+            foreach (var geoJsonFeat in features)
             {
                 Dictionary<string, string> rhinoAttributes = new Dictionary<string, string>();
 
@@ -853,11 +853,11 @@ namespace GeoJSONCore
                     continue;
                 }
 
-                JObject FeaturePart = (JObject)geoJsonFeat["properties"];
+                JObject properties = (JObject)geoJsonFeat["properties"];
 
 
 
-                foreach (var prop in (JContainer)FeaturePart)
+                foreach (var prop in (JContainer)properties)
                 {
                     JProperty jProperty = (JProperty)prop;
                     rhinoAttributes[jProperty.Name] = jProperty.Value.ToString();
@@ -877,11 +877,11 @@ namespace GeoJSONCore
                     continue;
                 }
 
-                JObject TypeRelatedData = (JObject)geoJsonFeat["geometry"];
+                JObject geometry = (JObject)geoJsonFeat["geometry"];
 
 
 
-                string geomType = (string)TypeRelatedData["type"];
+                string geomType = (string)geometry["type"];
 
                 List<Point3d> geom_parts = new List<Point3d>();
 
@@ -892,7 +892,7 @@ namespace GeoJSONCore
                         double x = 0, y = 0, z = 0;
                         // A Point whose coordinates fail to parse leaves geom_parts empty, and
                         // the feature is skipped below.
-                        if (ParsePoint(TypeRelatedData["coordinates"], out x, out y, out z))
+                        if (ParsePoint(geometry["coordinates"], out x, out y, out z))
                         {
                             geom_parts.Add(new Point3d(x, y, z));
                         }
@@ -916,12 +916,7 @@ namespace GeoJSONCore
                 if (geom_parts.Count == 0) continue;
                 Points.Add(geom_parts[0]);
 
-                Dictionary<string, string> data1 = new Dictionary<string, string>();
-                foreach (KeyValuePair<string, string> kvp in rhinoAttributes)
-                {
-                    data1[kvp.Key] = kvp.Value.ToString();
-                }
-                Data.Add(data1);
+                Data.Add(rhinoAttributes);
             }
         }
 
@@ -936,18 +931,18 @@ namespace GeoJSONCore
 
             
             int skipped = 0;
-            JObject rhinoGeoJsonFeature = (JObject)JObject.Parse(file_content);
+            JObject featureCollection = JObject.Parse(file_content);
             try
             {
-                string version = (string)rhinoGeoJsonFeature["crs"]["properties"]["name"];
+                string crsName = (string)featureCollection["crs"]["properties"]["name"];
             }
             catch
             {
                 Console.WriteLine("There are no coordinate system specification");
             }
-            JArray rhinoGeoJsonPart = (JArray)rhinoGeoJsonFeature["features"];
+            JArray features = (JArray)featureCollection["features"];
 
-            foreach (var geoJsonFeat in rhinoGeoJsonPart)
+            foreach (var geoJsonFeat in features)
             {
                 Dictionary<string, string> rhinoAttributes = new Dictionary<string, string>();
 
@@ -957,11 +952,11 @@ namespace GeoJSONCore
                     continue;
                 }
 
-                JObject FeaturePart = (JObject)geoJsonFeat["properties"];
+                JObject properties = (JObject)geoJsonFeat["properties"];
 
                 if (!skip_attributes)
                 {
-                    foreach (var prop in (JContainer)FeaturePart)
+                    foreach (var prop in (JContainer)properties)
                     {
                         JProperty jProperty = (JProperty)prop;
                         // The ordinal comparison makes the "_" test independent of the current
@@ -982,17 +977,17 @@ namespace GeoJSONCore
                     continue;
                 }
 
-                JObject TypeRelatedData = (JObject)geoJsonFeat["geometry"];
+                JObject geometry = (JObject)geoJsonFeat["geometry"];
 
 
 
-                string geomType = (string)TypeRelatedData["type"];
+                string geomType = (string)geometry["type"];
 
                 List<Point3d> geom_parts = new List<Point3d>();
                 List<Polyline> plines = new List<Polyline>();
-                // These structs are created once per feature and filled for each ring. In
-                // MultiPolygon every loop pass reuses the same list fields, so the entries added
-                // share their data with the last polygon.
+                // These structs are created once per feature. In MultiPolygon every loop pass
+                // gives polygon_with_holes new lists before it is copied into the list, so each
+                // entry keeps its own rings.
                 MultiPolygon multipolygon = new MultiPolygon();
                 PolygonWithHole polygon_with_holes = new PolygonWithHole();
 
@@ -1000,7 +995,7 @@ namespace GeoJSONCore
                 ///* MultiLineString *///
                 if (geomType == "MultiLineString")
                 {
-                    JArray MultiLineStringGeometries = (JArray)TypeRelatedData["coordinates"];
+                    JArray MultiLineStringGeometries = (JArray)geometry["coordinates"];
 
                     foreach (var partialGeometry in MultiLineStringGeometries)
                     {
@@ -1048,7 +1043,7 @@ namespace GeoJSONCore
                     try
                     {
                         double x = 0, y = 0, z = 0;
-                        if (ParsePoint(TypeRelatedData["coordinates"], out x, out y, out z, keep_flat))
+                        if (ParsePoint(geometry["coordinates"], out x, out y, out z, keep_flat))
                         {
                             geom_parts.Add(new Point3d(x, y, z));
                         }
@@ -1066,7 +1061,7 @@ namespace GeoJSONCore
                 else if (geomType == "MultiPolygon")
                 {
 
-                    JArray polygonWithHoles = (JArray)TypeRelatedData["coordinates"];
+                    JArray polygonWithHoles = (JArray)geometry["coordinates"];
                     multipolygon.polygon = new List<PolygonWithHole>();
 
                     foreach (JArray polygons in polygonWithHoles)
@@ -1074,7 +1069,7 @@ namespace GeoJSONCore
                         polygon_with_holes.exterior = new List<Point3d>();
                         polygon_with_holes.holes = new List<List<Point3d>>();
 
-                        JToken exterior = (JToken)polygons[0];
+                        JToken exterior = polygons[0];
 
                         foreach (JToken polyext in exterior)
                         {
@@ -1118,12 +1113,12 @@ namespace GeoJSONCore
                 ///* Polygon *///
                 else if (geomType == "Polygon")
                 {
-                    JArray polygons = (JArray)TypeRelatedData["coordinates"];
+                    JArray polygons = (JArray)geometry["coordinates"];
                     polygon_with_holes.exterior = new List<Point3d>();
                     polygon_with_holes.holes = new List<List<Point3d>>();
 
 
-                    JToken exterior = (JToken)polygons[0];
+                    JToken exterior = polygons[0];
 
                     foreach (JToken polyext in exterior)
                     {
@@ -1175,7 +1170,7 @@ namespace GeoJSONCore
                 else if (geomType == "LineString")
                 {
 
-                    foreach (var p in TypeRelatedData["coordinates"])
+                    foreach (var p in geometry["coordinates"])
                     {
 
                         double x = 0, y = 0, z = 0;
