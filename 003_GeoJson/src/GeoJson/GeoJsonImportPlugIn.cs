@@ -37,8 +37,8 @@ namespace GeoJson
             go.AcceptNothing(true);
             go.SetCommandPrompt("Options");
             // The toggle's false value reads "Internal" and its true value reads "UserString".
-            var Option = new OptionToggle(useUserString, "Internal", "UserString");
-            int Option_index = go.AddOptionToggle("DataSource", ref Option);
+            var dataSourceOption = new OptionToggle(useUserString, "Internal", "UserString");
+            int dataSourceOptionIndex = go.AddOptionToggle("DataSource", ref dataSourceOption);
 
             // Get Options
             while (true)
@@ -57,8 +57,8 @@ namespace GeoJson
                 }
                 if (get_rc == GetResult.Option)
                 {
-                    int index2 = go.OptionIndex();
-                    if (index2 == Option_index) useUserString = Option.CurrentValue;
+                    int optionIndex = go.OptionIndex();
+                    if (optionIndex == dataSourceOptionIndex) useUserString = dataSourceOption.CurrentValue;
                     continue;
                 }
             }
