@@ -1209,12 +1209,12 @@ namespace GeoJSONCore
 
 
                 // Now, with a fresh attribute, we populate each attribute from a geometry-related info
-                ObjectAttributes o1 = new ObjectAttributes();
+                ObjectAttributes attributes = new ObjectAttributes();
                 foreach (var kvp in rhinoAttributes)
                 {
                     if (as_userString)
                     {
-                        o1.SetUserString(kvp.Key, kvp.Value);
+                        attributes.SetUserString(kvp.Key, kvp.Value);
                     }
                     else
                     {
@@ -1223,27 +1223,27 @@ namespace GeoJSONCore
                         // user dictionary; other text stays a string.
                         if (Double.TryParse(kvp.Value, out value))
                         {
-                            o1.UserDictionary.Set(kvp.Key, value);
+                            attributes.UserDictionary.Set(kvp.Key, value);
                         }
-                        else o1.UserDictionary.Set(kvp.Key, kvp.Value);
+                        else attributes.UserDictionary.Set(kvp.Key, kvp.Value);
                     }
                 }
 
 
                 // Finalize
-                o1.LayerIndex = layer_index;
+                attributes.LayerIndex = layer_index;
 
 
                 if (geomType == "LineString")
                 {
                     Polyline polyline = new Polyline(geom_parts);
-                    Guid id = doc.Objects.AddPolyline(polyline, o1);
+                    doc.Objects.AddPolyline(polyline, attributes);
                 }
                 if (geomType == "MultiLineString")
                 {
                     foreach (var pl in plines)
                     {
-                        Guid id = doc.Objects.AddPolyline(pl, o1);
+                        doc.Objects.AddPolyline(pl, attributes);
                     }
                 }
                 if (geomType == "Point")
@@ -1251,8 +1251,7 @@ namespace GeoJSONCore
                     // A Point whose coordinates failed to parse leaves this list empty, and
                     // nothing is added.
                     if (geom_parts.Count == 0) continue;
-                    Point3d pt_add = geom_parts[0];
-                    doc.Objects.AddPoint(pt_add, o1);
+                    doc.Objects.AddPoint(geom_parts[0], attributes);
                 }
                 if (geomType == "Polygon")
                 {
@@ -1265,7 +1264,7 @@ namespace GeoJSONCore
                         try
                         {
                             Polyline polygon = new Polyline(polygon_with_holes.exterior);
-                            Guid id = doc.Objects.AddPolyline(polygon, o1);
+                            doc.Objects.AddPolyline(polygon, attributes);
 
                         }
                         catch
@@ -1279,19 +1278,19 @@ namespace GeoJSONCore
                         // named "Exterior" and each hole "Hole". The outer ring and holes stay
                         // separate curves with the same attributes.
                         int polyline_group_id = doc.Groups.Add("polygon-" + Guid.NewGuid().ToString());
-                        o1.AddToGroup(polyline_group_id);
-                        o1.Name = "Exterior";
+                        attributes.AddToGroup(polyline_group_id);
+                        attributes.Name = "Exterior";
                         Polyline polygon = new Polyline(polygon_with_holes.exterior);
-                        doc.Objects.AddPolyline(polygon, o1);
+                        doc.Objects.AddPolyline(polygon, attributes);
                         // The attributes are copied into each added object, so renaming after the
                         // exterior is added changes only the holes.
-                        o1.Name = "Hole";
+                        attributes.Name = "Hole";
                         foreach (List<Point3d> holes in polygon_with_holes.holes)
                         {
                             try
                             {
                                 polygon = new Polyline(holes);
-                                doc.Objects.AddPolyline(polygon, o1);
+                                doc.Objects.AddPolyline(polygon, attributes);
 
                             }
                             catch
@@ -1314,7 +1313,7 @@ namespace GeoJSONCore
                             try
                             {
                                 Polyline polygon = new Polyline(polygon_with_holes_loop.exterior);
-                                Guid id = doc.Objects.AddPolyline(polygon, o1);
+                                doc.Objects.AddPolyline(polygon, attributes);
 
                             }
                             catch
@@ -1328,7 +1327,7 @@ namespace GeoJSONCore
                             // Each polygon with holes gets its own copy of the feature's
                             // attributes, so its group and names do not carry over to the next
                             // polygon.
-                            ObjectAttributes polygon_attributes = o1.Duplicate();
+                            ObjectAttributes polygon_attributes = attributes.Duplicate();
                             polygon_attributes.AddToGroup(polyline_group_id);
                             polygon_attributes.Name = "Exterior";
                             Polyline polygon = new Polyline(polygon_with_holes_loop.exterior);
